@@ -38,6 +38,8 @@ namespace ProcessSitecoreNLM.NLM
             DirectoryInfo nlmFeedInfo = new DirectoryInfo(syncNLMPath);
 
             FileInfo[] nlmFiles = nlmFeedInfo.GetFiles("*.xml");
+            // By name, as Windows lists them, so an article's add runs before its _Del
+            Array.Sort(nlmFiles, (a, b) => String.CompareOrdinal(a.Name, b.Name));
             foreach (FileInfo fi in nlmFiles)
             {
                 log.Info(fi);
