@@ -66,16 +66,18 @@ namespace ProcessSitecoreNLM.NLM
          */
         public void downloadFile(String filePath, String fileName)
         {
+            FileStream fs = null;
+            FtpWebResponse response = null;
             try
             {
                 // FileMode.Create truncates an existing local file. It is opened before the
-                // request, so a failed request leaves an empty or partial file behind.
-                FileStream fs = new FileStream(filePath + @"\" + fileName, FileMode.Create);
+                // request, so a failed download deletes it below.
+                fs = new FileStream(filePath + @"\" + fileName, FileMode.Create);
                 FtpWebRequest req = (FtpWebRequest)FtpWebRequest.Create(new Uri("ftp://" + ftpHost + "/" + fileName));
                 req.Method = WebRequestMethods.Ftp.DownloadFile; //"RETR"; 
                 req.UseBinary = true;
                 req.Credentials = new NetworkCredential(ftpUser, ftpPassword);
-                FtpWebResponse response = (FtpWebResponse)req.GetResponse();
+                response = (FtpWebResponse)req.GetResponse();
                 Stream stream = response.GetResponseStream();
                 long length = response.ContentLength;
                 // The response is read in a loop until Read returns 0, because ContentLength may
@@ -99,6 +101,13 @@ namespace ProcessSitecoreNLM.NLM
             catch (Exception e)
             {
                 log.Info(e.Message);
+                // No empty or partial file is left to pass for a completed download.
+                if (fs != null)
+                {
+                    fs.Close();
+                    File.Delete(filePath + @"\" + fileName);
+                }
+                if (response != null) response.Close();
             }
         }
         /*
@@ -108,13 +117,14 @@ namespace ProcessSitecoreNLM.NLM
         {
             String[] fList;
             StringBuilder result = new StringBuilder();
+            WebResponse response = null;
             try
             {
                 FtpWebRequest req = (FtpWebRequest)FtpWebRequest.Create(new Uri("ftp://" + ftpHost + @"/"));
                 req.UseBinary = true;
                 req.Credentials = new NetworkCredential(ftpUser, ftpPassword);
                 req.Method = WebRequestMethods.Ftp.ListDirectoryDetails; //"LIST"; 
-                WebResponse response = req.GetResponse();
+                response = req.GetResponse();
                 StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
 
                 string line = reader.ReadLine();
@@ -144,6 +154,8 @@ namespace ProcessSitecoreNLM.NLM
             catch (Exception e)
             {
                 log.Info(e.Message);
+                // Closing the response also closes the stream the reader is on.
+                if (response != null) response.Close();
                 fList = null;
                 return fList;
             }
@@ -171,19 +183,23 @@ namespace ProcessSitecoreNLM.NLM
                 if (dateTimeGrp.Success)
                 {
                     String dtVal = dateTimeGrp.Value;
-                    // This assumes single spaces. With padded spacing, such as "Jan  5", the split
-                    // produces empty items and the indexes shift.
-                    String[] dtValArray = dtVal.Split(' ');
+                    // Empty items are dropped, so padded spacing such as "Jan  5" keeps the indexes.
+                    String[] dtValArray = dtVal.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    // A line with no date and name, such as "total 8", is skipped.
+                    if (dtValArray.Length < 4) return null;
                     // build the date value 
                     String dateVal = dtValArray[0] + " " + dtValArray[1] + " " + dtValArray[2];
                     // name of the file
                     String fileValue = dtValArray[3];
-                    // This format has no year, so ParseExact uses the current year. Lines that
-                    // show a year instead of a time fail to parse and throw.
-                    String format = "MMM dd HH:mm";
+                    // Recent files show a time and no year, so ParseExact uses the current year;
+                    // older files show a year instead of the time.
+                    String[] format = { "MMM d HH:mm", "MMM d yyyy" };
                     // A null provider means the current culture, so month names must match that
                     // culture.
-                    fileDT = DateTime.ParseExact(dateVal, format, null);
+                    fileDT = DateTime.ParseExact(dateVal, format, null, System.Globalization.DateTimeStyles.None);
+                    // A listing shows a time only for the last six months, so a date more than six
+                    // months ahead, such as late December seen in January, is from last year.
+                    if (fileDT > DateTime.Now.AddMonths(6)) fileDT = fileDT.AddYears(-1);
 
                     log.Info(fileDT + fileValue);
                     //Check the date if it is less than 5 minutes don't 

@@ -49,7 +49,7 @@ namespace ProcessSitecoreNLM.NLM
                 string pdfFileName = fi.Name;
                 int indexOne = pdfFileName.IndexOf("_");
                 indexOne++;
-                int indexTwo = pdfFileName.IndexOf(".xml");
+                int indexTwo = pdfFileName.IndexOf(".xml", StringComparison.OrdinalIgnoreCase);
                 pdfFileName = pdfFileName.Substring(indexOne, indexTwo - indexOne);
                 pdfFileName+=".pdf";
 

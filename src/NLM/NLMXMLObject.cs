@@ -61,9 +61,16 @@ namespace ProcessSitecoreNLM.NLM
             /** Load XML file **/
             XmlTextReader reader = new XmlTextReader(filePath + "\\" + _xmlFile);
             reader.XmlResolver = null;
-            reader.Read();
+            try
+            {
+                reader.Read();
 
-            xmlDoc.Load((System.Xml.XmlReader)reader);
+                xmlDoc.Load((System.Xml.XmlReader)reader);
+            }
+            finally
+            {
+                reader.Close();
+            }
 
             n = xmlDoc.SelectSingleNode("//article/front/article-meta/article-id");
             articleID = n.InnerText;
@@ -117,8 +124,6 @@ namespace ProcessSitecoreNLM.NLM
                 if (lastUpdatedDate.CompareTo(storyDate) > 0)
                     modifiedDate = lastUpdateDateTime;
             }
-
-            reader.Close();
             
         } //populate
 

@@ -97,8 +97,7 @@ namespace ProcessSitecoreNLM.NLM
             }
             catch (Exception e)
             {
-                // runErrorMove catches its own errors, so this rethrow fires only for errors it
-                // does not trap.
+                // runErrorMove logs its errors and throws them on, so the caller knows the move failed.
                 throw e;
             }
             log.Info("Done with Archive");
@@ -216,6 +215,7 @@ namespace ProcessSitecoreNLM.NLM
             catch (Exception ae)
             {
                 log.Info(ae.Message);
+                throw;
             }
 
         }
@@ -226,8 +226,7 @@ namespace ProcessSitecoreNLM.NLM
             {
                 Process winscp = new Process();
                 winscp.StartInfo.FileName = sftpExec;
-                // No /log argument is passed here, so parseLog reads whatever log.xml an earlier
-                // run left behind.
+                winscp.StartInfo.Arguments = "/log=\"log.xml\"";
                 winscp.StartInfo.UseShellExecute = false;
                 winscp.StartInfo.RedirectStandardInput = true;
                 winscp.StartInfo.RedirectStandardOutput = true;
@@ -249,6 +248,8 @@ namespace ProcessSitecoreNLM.NLM
             catch (Exception ae)
             {
                 log.Info(ae.Message);
+                // The caller is told that the file was not delivered.
+                throw;
             }
 
         }

@@ -205,8 +205,7 @@ namespace ProcessSitecoreNLM.NewsML
             {
                 log.Info(e.Message);
                 // If reading or writing fails, the original name is returned, so the transform
-                // runs on the uncleaned file. The caller then passes this name to deleteTempFile,
-                // which deletes the original input.
+                // runs on the uncleaned file. deleteTempFile then leaves the original input alone.
                 newFileName = fileName;
             }
             finally
@@ -222,6 +221,8 @@ namespace ProcessSitecoreNLM.NewsML
         /// </summary>
         private void deleteTempFile(String fileName)
         {
+            // The original input is not a temp copy; it is what a failed cleanup hands back.
+            if (fileName.Equals(nlmFileName)) return;
             String path = nlmInputDir + @"\" + fileName;
             log.Info("temp File : " + path);
             if (System.IO.File.Exists(path))

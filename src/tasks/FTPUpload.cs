@@ -106,9 +106,16 @@ namespace ProcessSitecoreNLM.tasks
             // A null resolver stops DTDs and other external references in the file from being
             // fetched.
             xmlreader.XmlResolver = null;
-            // Reading one node first moves the reader past any leading declaration before Load.
-            xmlreader.Read();
-            nml.Load(xmlreader);
+            try
+            {
+                // Reading one node first moves the reader past any leading declaration before Load.
+                xmlreader.Read();
+                nml.Load(xmlreader);
+            }
+            finally
+            {
+                xmlreader.Close();
+            }
             XmlNodeList parties = null;
             String publicationDir = null;
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(nml.NameTable);

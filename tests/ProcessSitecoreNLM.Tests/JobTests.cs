@@ -21,9 +21,12 @@ namespace ProcessSitecoreNLM.Tests
             string id = Fixture.UniqueId("D");
             Fixture.WriteNlm(dir + "/vendor/feed/JNL_" + id + ".xml", id);
             Fixture.WriteNlm(dir + "/vendor/feed/JNL_" + id + "_Del.xml", id);
+            // A quote cleanup that cannot write its temp copy leaves the input to be processed
+            Directory.CreateDirectory(dir + "/nlm/input/newsML_temp_JNL_" + id + ".xml");
 
             new NLMProcess().processSyncDir();
 
+            Assert.True(File.Exists(dir + "/nlm/processed/JNL_" + id + ".xml"));
             Assert.Equal(2, Fixture.Row(id)[0]);
             Assert.True(File.Exists(dir + "/newsml/output/" + id + "_del.xml"));
             Assert.True(File.Exists(dir + "/newsml/drop/" + id + "_del.xml"));
@@ -56,6 +59,7 @@ namespace ProcessSitecoreNLM.Tests
             new SFTP().upload(dir + "/upload.xml");
 
             Assert.Equal("<a/>", File.ReadAllText(dir + "/vendor/feed/upload.xml"));
+            Assert.ThrowsAny<Exception>(() => new SFTP().upload(dir + "/missing.xml"));
         }
 
         [Fact]
@@ -125,11 +129,15 @@ namespace ProcessSitecoreNLM.Tests
             File.WriteAllText(ftp.Dir + "/old.xml", "old");
             File.SetLastWriteTime(ftp.Dir + "/old.xml", DateTime.Now.AddMinutes(-10));
             File.WriteAllText(ftp.Dir + "/new.xml", "new");
+            // Listed with its year in place of the time
+            File.WriteAllText(ftp.Dir + "/year.xml", "year");
+            File.SetLastWriteTime(ftp.Dir + "/year.xml", DateTime.Now.AddYears(-1));
 
             new FTPDownload(FtpServer.Host, "nlm", "nlm").downloadFiles(local);
 
             Assert.Equal("old", File.ReadAllText(local + "/old.xml"));
             Assert.False(File.Exists(local + "/new.xml"));
+            Assert.Equal("year", File.ReadAllText(local + "/year.xml"));
         }
 
         [Fact]

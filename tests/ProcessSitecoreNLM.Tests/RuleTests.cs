@@ -67,9 +67,9 @@ namespace ProcessSitecoreNLM.Tests
         {
             string subject = Fixture.UniqueId("Check ");
 
-            new SMTP().sendMessage(subject, "body", new List<string> { "good@example.com", "not-an-address" });
+            new SMTP().sendMessage(subject, "body", new List<string> { "good@mail-2.example.com", "not-an-address" });
 
-            Assert.Equal(new[] { "good@example.com" }, Fixture.MailsTo(subject));
+            Assert.Equal(new[] { "good@mail-2.example.com" }, Fixture.MailsTo(subject));
         }
     }
 }
