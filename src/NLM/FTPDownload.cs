@@ -79,7 +79,6 @@ namespace ProcessSitecoreNLM.NLM
                 req.Credentials = new NetworkCredential(ftpUser, ftpPassword);
                 response = (FtpWebResponse)req.GetResponse();
                 Stream stream = response.GetResponseStream();
-                long length = response.ContentLength;
                 // The response is read in a loop until Read returns 0, because ContentLength may
                 // be -1 for FTP downloads.
                 int bufferSize = 2048;      //2K Chunks of data to read in.
@@ -232,7 +231,6 @@ namespace ProcessSitecoreNLM.NLM
             req.Method = WebRequestMethods.Ftp.DeleteFile; //"DELE";
             FtpWebResponse response = (FtpWebResponse)req.GetResponse();
             Stream stream = response.GetResponseStream();
-            long length = response.ContentLength;
             int bufferSize = 2048;      //2K Chunks of data to read in.
             int readCount;
             byte[] buffer = new byte[bufferSize];

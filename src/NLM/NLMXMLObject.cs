@@ -65,7 +65,7 @@ namespace ProcessSitecoreNLM.NLM
             {
                 reader.Read();
 
-                xmlDoc.Load((System.Xml.XmlReader)reader);
+                xmlDoc.Load(reader);
             }
             finally
             {

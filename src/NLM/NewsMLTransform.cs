@@ -69,7 +69,6 @@ namespace ProcessSitecoreNLM.NLM
                 if (node.GetAttribute("pub-id-type", "").Equals("pii"))
                     PII = node.Value;
             }
-            nav = null;
             log.Info("Value retrieved for PII : " + PII);
             return PII;
         }

@@ -60,9 +60,7 @@ namespace ProcessSitecoreNLM.NLM
             }
             catch (Exception e)
             {
-                // A sync failure is only logged, and the Report built here is never used to send
-                // anything.
-                Report report = new Report();
+                // A sync failure is only logged; no report is sent.
                 log.Info("SFTP Failed failed :" + e.Message);
             }
             log.Info("Done with sync");
@@ -140,7 +138,6 @@ namespace ProcessSitecoreNLM.NLM
          */
         public void runMove(String fileName)
         {
-            String filter = "*.*";
             try
             {
                 Process winscp = new Process();
@@ -188,7 +185,6 @@ namespace ProcessSitecoreNLM.NLM
          */
         public void runErrorMove(String fileName)
         {
-            String filter = "*.*";
             try
             {
                 Process winscp = new Process();

@@ -79,9 +79,8 @@ namespace ProcessSitecoreNLM.notification
         {
             try
             {
-                String str = emailAddress;
                 System.Text.RegularExpressions.Regex objNaturalPattern = new System.Text.RegularExpressions.Regex("\\w+@[a-zA-Z0-9_-]+?\\.[a-zA-Z]{2,3}");
-                if (objNaturalPattern.IsMatch(str))
+                if (objNaturalPattern.IsMatch(emailAddress))
                 {
                     return true;
                 }
