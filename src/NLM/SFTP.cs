@@ -104,7 +104,7 @@ namespace ProcessSitecoreNLM.NLM
         {
             Process winscp = new Process();
             winscp.StartInfo.FileName = sftpExec;
-            winscp.StartInfo.Arguments = "/log=\"log.xml\"";
+            winscp.StartInfo.Arguments = "/log=\"" + logname + "\"";
             winscp.StartInfo.UseShellExecute = false;
             winscp.StartInfo.RedirectStandardInput = true;
             winscp.StartInfo.RedirectStandardOutput = true;
@@ -142,7 +142,7 @@ namespace ProcessSitecoreNLM.NLM
             {
                 Process winscp = new Process();
                 winscp.StartInfo.FileName = sftpExec;
-                winscp.StartInfo.Arguments = "/log=\"log.xml\"";
+                winscp.StartInfo.Arguments = "/log=\"" + logname + "\"";
                 winscp.StartInfo.UseShellExecute = false;
                 winscp.StartInfo.RedirectStandardInput = true;
                 winscp.StartInfo.RedirectStandardOutput = true;
@@ -189,7 +189,7 @@ namespace ProcessSitecoreNLM.NLM
             {
                 Process winscp = new Process();
                 winscp.StartInfo.FileName = sftpExec;
-                winscp.StartInfo.Arguments = "/log=\"log.xml\"";
+                winscp.StartInfo.Arguments = "/log=\"" + logname + "\"";
                 winscp.StartInfo.UseShellExecute = false;
                 winscp.StartInfo.RedirectStandardInput = true;
                 winscp.StartInfo.CreateNoWindow = true;
@@ -222,7 +222,7 @@ namespace ProcessSitecoreNLM.NLM
             {
                 Process winscp = new Process();
                 winscp.StartInfo.FileName = sftpExec;
-                winscp.StartInfo.Arguments = "/log=\"log.xml\"";
+                winscp.StartInfo.Arguments = "/log=\"" + logname + "\"";
                 winscp.StartInfo.UseShellExecute = false;
                 winscp.StartInfo.RedirectStandardInput = true;
                 winscp.StartInfo.RedirectStandardOutput = true;
