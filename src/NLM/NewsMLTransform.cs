@@ -77,12 +77,12 @@ namespace ProcessSitecoreNLM.NLM
         {
             Processor processXSLT = new Processor();
             StreamReader inputReader = new StreamReader(_xmlFile, Encoding.UTF8);
-            TextWriter con = new StringWriter();
-            con.Write(inputReader.ReadToEnd());
-            con.Close();
+            TextWriter contentWriter = new StringWriter();
+            contentWriter.Write(inputReader.ReadToEnd());
+            contentWriter.Close();
             inputReader.Close();
-            TextReader conn = new StringReader(con.ToString());
-            XmlTextReader fullFeed = new XmlTextReader(conn);
+            TextReader contentReader = new StringReader(contentWriter.ToString());
+            XmlTextReader fullFeed = new XmlTextReader(contentReader);
             fullFeed.XmlResolver = null;
             XdmNode root = processXSLT.NewDocumentBuilder().Build(fullFeed);
             XsltTransformer transformer = processXSLT.NewXsltCompiler().Compile(new Uri(_xslFile)).Load();

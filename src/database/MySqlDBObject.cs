@@ -31,12 +31,12 @@ namespace ProcessSitecoreNLM.database
                         DateTime createdDate, DateTime modifiedDate, 
                         DateTime issueDate, string articleTitle, string update)
         {
-            string temp = " ";
+            string flagUpdate = " ";
             string status = "0,0";
 
             if (update != null && update.Equals("ecorrected"))
             {
-                temp = ",process_flag=1, complete_flag=0";
+                flagUpdate = ",process_flag=1, complete_flag=0";
                 status = "1,0";
             }
 
@@ -53,7 +53,7 @@ namespace ProcessSitecoreNLM.database
                                                 " article_title = ''"    
                                                 + ", created_date=" +  getSQLDateTime(createdDate) 
                                                 + ", modified_date=" + getSQLDateTime(modifiedDate)
-                                                +temp 
+                                                +flagUpdate 
                                                 + ", publish_date=" + getSQLDateTime(publishDate) 
                                                 + ", issue_date=" + getSQLDateTime(issueDate) 
                                                 + ", last_transmission_date=NOW()" 
